@@ -106,8 +106,9 @@ public class HostClientButton : NetworkBehaviour
                 allocation.ConnectionData
             );
 
-            // Callbacks are added on every host start, so hosting again in one session registers
-            // them again.
+            // Removed first, so hosting again in one session does not register them twice.
+            NetworkManager.Singleton.OnClientConnectedCallback -= OnClientConnected;
+            NetworkManager.Singleton.OnClientDisconnectCallback -= OnClientDisconnected;
             NetworkManager.Singleton.OnClientConnectedCallback += OnClientConnected;
             NetworkManager.Singleton.OnClientDisconnectCallback += OnClientDisconnected;
 

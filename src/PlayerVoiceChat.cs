@@ -49,7 +49,7 @@ public class PlayerVoiceChat : NetworkBehaviour
     }
     void OnDestroy()
     {
-        if (VivoxService.Instance.IsLoggedIn)
+        if (IsOwner && VivoxService.Instance.IsLoggedIn)
         {
             VivoxService.Instance.LogoutAsync().ContinueWith(task => {
                 if (task.IsCompletedSuccessfully)

@@ -47,7 +47,7 @@ public class ProceduralCliff : NetworkBehaviour
                 {
                     neededChunkIds.Add(id);
 
-                    if (!chunks.ContainsKey(id))
+                    if (!chunks.ContainsKey(id) || chunks[id] == null)
                     {
                         // Spawn chunk with LOD based on distance in chunks
                         int chunkDistance = Mathf.Abs(id - currentChunkID);
@@ -123,7 +123,7 @@ public class ProceduralCliff : NetworkBehaviour
         generatedChunk.GetComponent<NetworkObject>().Spawn();
 
         // store everything that has been instantiated
-        chunks.Add(id, generatedChunk);
+        chunks[id] = generatedChunk;
     }
 
 
