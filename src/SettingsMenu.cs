@@ -166,6 +166,7 @@ public class SettingsMenu : MonoBehaviour
             }
 
             SetMic(0);
+            SetOut(0);
             // Clears stored choices after applying defaults, so the next start falls back to
             // defaults.
             PlayerPrefs.DeleteAll();
