@@ -41,6 +41,7 @@ public class ChunkGenerator : NetworkBehaviour
       GenerateMesh(id, lodLevel);
     }
     GenerateMesh(id, lodLevel);
+    currentLOD = lodLevel;
   }
 
   // overloading
