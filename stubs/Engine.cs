@@ -154,7 +154,6 @@ namespace UnityEngine
             objects.Clear();
             coroutines.Clear();
             Input.EndFrame();
-            Input.EndFrame();
             Cursor.lockState = CursorLockMode.None;
             Cursor.visible = true;
             Screen.Reset();
