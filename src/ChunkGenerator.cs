@@ -8,7 +8,7 @@ using Unity.Netcode;
 public class ChunkGenerator : NetworkBehaviour
 {
   [Header("Identifier")]
-  public int ChunkID;
+  public NetworkVariable<int> ChunkID = new NetworkVariable<int>();
 
   [Header("Noise Settings")]
   public int width;
@@ -29,7 +29,7 @@ public class ChunkGenerator : NetworkBehaviour
     // the mesh itself is never sent.
     if (!IsServer)
     {
-      GenerateMesh(ChunkID, 1);
+      GenerateMesh(ChunkID.Value, 1);
     }
   }
 
@@ -54,7 +54,7 @@ public class ChunkGenerator : NetworkBehaviour
   {
     if (currentLOD != lodLevel)
     {
-      GenerateMesh(ChunkID, lodLevel);
+      GenerateMesh(ChunkID.Value, lodLevel);
       // Recording the level stops the caller's per-frame checks from rebuilding an unchanged mesh.
       currentLOD = lodLevel;
     }
@@ -137,6 +137,9 @@ public class ChunkGenerator : NetworkBehaviour
     // Normals depend on the final vertices and triangles, so this must come after both are set.
     mesh.RecalculateNormals();
 
+    // Unity does not collect meshes and materials, so those of the last build are destroyed here.
+    Destroy(meshFilter.sharedMesh);
+    Destroy(meshRenderer.sharedMaterial);
     meshFilter.mesh = mesh;
     // The collider shares the render mesh, so the climbable surface matches what is drawn at every
     // LOD.
@@ -149,7 +152,7 @@ public class ChunkGenerator : NetworkBehaviour
     };
 
     // id
-    ChunkID = id;
+    ChunkID.Value = id;
 
   }
 

@@ -141,7 +141,7 @@ public class HostClientButton : NetworkBehaviour
         yield return new WaitUntil(() => NetworkManager.Singleton.IsConnectedClient);
 
         var clientId = NetworkManager.Singleton.LocalClientId;
-        NetworkObject SC=NetworkManager.Singleton.ConnectedClients[clientId].PlayerObject;
+        NetworkObject SC=NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(clientId);
         SC.gameObject.GetComponent<PlayerHUD>().SetText(code);
         SC.GetComponent<PlayerMovement>().mainMenu=mainPanel;
         SC.gameObject.GetComponent<PlayerVoiceChat>().settings=GetComponent<SettingsMenu>();
@@ -227,7 +227,7 @@ public class HostClientButton : NetworkBehaviour
         backBtn.onClick.AddListener(() =>
         {     
             var clientId=NetworkManager.Singleton.LocalClientId;
-            var players = NetworkManager.Singleton.ConnectedClients[clientId].PlayerObject;
+            var players = NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(clientId);
             players.GetComponent<PlayerMovement>().fromMenu();
             mainPanel.SetActive(false);
         });

@@ -40,8 +40,9 @@ public class PlayerMovement : NetworkBehaviour
     private CharacterController characterController;
     private bool canMove = true;
     private Vector3 savedPosition = Vector3.zero;
+    private float standWalkSpeed, standRunSpeed;
     /// <summary>
-    /// Holds the body yaw while movement is disabled so mouse look can turn the camera alone and
+    /// Holds the yaw turned while movement is disabled so mouse look can turn the camera alone and
     /// the yaw can be applied back to the body on re-enable.
     /// </summary>
     private Quaternion cX;
@@ -53,6 +54,8 @@ public class PlayerMovement : NetworkBehaviour
     public override void OnNetworkSpawn()
     {
         characterController=GetComponent<CharacterController>();
+        standWalkSpeed = walkSpeed;
+        standRunSpeed = runSpeed;
         Cursor.lockState = CursorLockMode.Locked;
         Cursor.visible = false;
         if (!IsOwner)
@@ -161,8 +164,8 @@ public class PlayerMovement : NetworkBehaviour
                 if (Input.GetKey(KeyCode.LeftControl) && canMove)
                 {
                     characterController.height = crouchHeight; // Adjust to crouch height
-                    // Overwrites the serialized speeds; releasing crouch resets them to 6 and 12,
-                    // not to inspector values.
+                    // Overwrites the serialized speeds; releasing crouch restores the values they
+                    // held at spawn.
                     walkSpeed = crouchSpeed;
                     runSpeed = crouchSpeed;
 
@@ -170,8 +173,8 @@ public class PlayerMovement : NetworkBehaviour
                 else
                 {
                     characterController.height = defaultHeight; // Reset to default height
-                    walkSpeed = 6f;
-                    runSpeed = 12f;
+                    walkSpeed = standWalkSpeed;
+                    runSpeed = standRunSpeed;
                 }
 
                 // Move the controller
@@ -186,8 +189,8 @@ public class PlayerMovement : NetworkBehaviour
                 if(MovementEnabled){
                     playerCamera.transform.localRotation = Quaternion.Euler(rotationX, 0, 0);
                     transform.rotation*=Quaternion.Euler(0, Input.GetAxis("Mouse X") * lookSpeed, 0);
-                    // Reads the quaternion's raw y component, not an angle in degrees.
-                    cX=Quaternion.Euler(0, transform.rotation.y, 0);
+                    // No extra yaw yet: physics mode turns the camera from the body's own yaw.
+                    cX=Quaternion.identity;
                 }else{
                     // In physics mode the camera takes yaw as well as pitch, so looking around
                     // does not turn the body.

@@ -122,17 +122,19 @@ public class SettingsMenu : MonoBehaviour
             if (resolutions[i].width == Screen.currentResolution.width && 
                 resolutions[i].height == Screen.currentResolution.height && res.value==cres.value)
             {
-                // A saved resolution index wins over the match; if none matches, index 0 is kept.
-                currentResolutionIndex = PlayerPrefs.GetInt("SelectedResolution", i);
+                currentResolutionIndex = i;
 
             }
 
         }
+        // A saved resolution index wins over the match; if none matches and none is saved, index 0
+        // is kept.
+        currentResolutionIndex = PlayerPrefs.GetInt("SelectedResolution", currentResolutionIndex);
 
         resolutionDropdown.AddOptions(options);
         qualityDropdown.AddOptions(new List<string>(QualitySettings.names));
-        // Read from the toggle before the toggle is synced to the screen mode further down.
-        currentFullScreenMode=fullscreenToggle.isOn ? FullScreenMode.ExclusiveFullScreen : FullScreenMode.Windowed;
+        // Read from the screen, so applying the saved resolution keeps the mode the game runs in.
+        currentFullScreenMode=Screen.fullScreenMode;
         // Saved values are applied before the listeners are added, so these calls do not fire
         // them.
         SetQuality(currentQuality);

@@ -24,6 +24,7 @@ namespace UnityEngine
         public static void Destroy(Object obj)
         {
             if (obj is GameObject go) Engine.Destroy(go);
+            else if (obj is not null) obj.destroyed = true;
         }
         public override string ToString() => name;
     }

@@ -57,7 +57,7 @@ namespace Unity.Netcode
         readonly NetworkManager manager;
         internal NetworkSpawnManager(NetworkManager manager) => this.manager = manager;
         public NetworkObject GetPlayerNetworkObject(ulong clientId) =>
-            manager.ConnectedClients.TryGetValue(clientId, out var c) ? c.PlayerObject : null;
+            manager.clients.TryGetValue(clientId, out var c) ? c.PlayerObject : null;
     }
 
     public class NetworkManager : MonoBehaviour
@@ -69,8 +69,10 @@ namespace Unity.Netcode
         public bool IsClient { get; private set; }
         public bool IsConnectedClient { get; private set; }
         public ulong LocalClientId { get; private set; }
-        /// <summary>Holds the local client on a client too.</summary>
-        public Dictionary<ulong, NetworkClient> ConnectedClients { get; } = new Dictionary<ulong, NetworkClient>();
+        /// <summary>Server only, as in Netcode: a client that reads it gets an exception.</summary>
+        public Dictionary<ulong, NetworkClient> ConnectedClients =>
+            IsServer ? clients : throw new InvalidOperationException("ConnectedClients should only be accessed on server.");
+        internal readonly Dictionary<ulong, NetworkClient> clients = new Dictionary<ulong, NetworkClient>();
         public NetworkSpawnManager SpawnManager => new NetworkSpawnManager(this);
         public event Action<ulong> OnClientConnectedCallback;
         public event Action<ulong> OnClientDisconnectCallback;
@@ -107,7 +109,7 @@ namespace Unity.Netcode
         void SpawnPlayer(ulong clientId)
         {
             var player = Instantiate(NetworkConfig.PlayerPrefab).GetComponent<NetworkObject>();
-            ConnectedClients[clientId] = new NetworkClient { ClientId = clientId, PlayerObject = player };
+            clients[clientId] = new NetworkClient { ClientId = clientId, PlayerObject = player };
             player.SpawnAsPlayerObject(clientId);
             OnClientConnectedCallback?.Invoke(clientId);
         }
@@ -116,7 +118,7 @@ namespace Unity.Netcode
         public void Shutdown()
         {
             foreach (var o in spawned.ToList()) o.Despawn(true);
-            ConnectedClients.Clear();
+            clients.Clear();
             IsServer = IsHost = IsClient = IsConnectedClient = connecting = false;
         }
 
@@ -136,6 +138,12 @@ namespace Unity.Netcode
             player.Despawn(true);
             OnClientDisconnectCallback?.Invoke(clientId);
         }
+    }
+
+    /// <summary>A value the server sets and every peer reads; with no wire it is only held.</summary>
+    public class NetworkVariable<T>
+    {
+        public T Value { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Method)]

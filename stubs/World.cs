@@ -156,10 +156,10 @@ namespace UnityEngine
         /// <summary>Does nothing: nothing here reads normals.</summary>
         public void RecalculateNormals() { }
     }
-    public class MeshFilter : Component { public Mesh mesh; }
+    public class MeshFilter : Component { public Mesh mesh; public Mesh sharedMesh => mesh; }
     public class MeshCollider : Component { public Mesh sharedMesh; }
     /// <summary>Renders nothing: it holds its material.</summary>
-    public class MeshRenderer : Component { public Material material; }
+    public class MeshRenderer : Component { public Material material; public Material sharedMaterial => material; }
     /// <summary>Renders nothing: only whether it is on.</summary>
     public class Camera : Behaviour { }
 

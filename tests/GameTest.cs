@@ -37,7 +37,7 @@ public abstract class GameTest
     protected static bool Shown(string name) => Engine.Find(name) is GameObject o && o.activeSelf;
     protected static NetworkManager Network => NetworkManager.Singleton;
     protected static VivoxService Voice => VivoxService.Instance;
-    protected static GameObject LocalPlayer => Network.ConnectedClients[Network.LocalClientId].PlayerObject.gameObject;
+    protected static GameObject LocalPlayer => Network.SpawnManager.GetPlayerNetworkObject(Network.LocalClientId).gameObject;
     protected static string Hud => LocalPlayer.GetComponent<PlayerHUD>().TMP_Text.text;
     protected static string[] Chunks => Engine.Scene.Where(o => o.name.StartsWith("CliffChunk_")).Select(o => o.name).OrderBy(n => n).ToArray();
 

@@ -36,7 +36,7 @@ public class SessionTests : GameTest
     [Fact]
     public void EscapePausesAndBackResumes()
     {
-        Host();
+        JoinAsClient();
         var camera = LocalPlayer.GetComponent<PlayerMovement>().playerCamera;
         Run("key Escape");
         Assert.True(Shown("MainPanel"));

@@ -23,6 +23,13 @@ public class SettingsTests : GameTest
         Assert.Equal(new[] { 1, 0, 1, 1 }, new[] { "Quality", "Resolution", "Mic", "Out" }.Select(n => Get<TMP_Dropdown>(n).value));
         Assert.Equal(1, QualitySettings.GetQualityLevel());
         Assert.Equal(1280, Screen.width);
+
+        // A start on a fullscreen display keeps it fullscreen, whatever the toggle held.
+        Engine.Reset();
+        Scene.Build();
+        Screen.fullScreen = true;
+        Run("wait 2");
+        Assert.True(Screen.fullScreen);
     }
 
     [Fact]

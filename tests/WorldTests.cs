@@ -81,6 +81,7 @@ public class WorldTests : GameTest
         Run("wait 1");
         Assert.Equal(0, Chunk(2).currentLOD);
         Assert.Equal(7373, Chunk(2).GetComponent<MeshFilter>().mesh.vertexCount);
+        Assert.True(mesh == null);
     }
 
     [Fact]
@@ -106,7 +107,7 @@ public class WorldTests : GameTest
     public void AChunkArrivingOnAClientBuildsItsOwnMesh()
     {
         var chunk = Object.Instantiate(Get<ProceduralCliff>("Generator").cliffChunkPrefab);
-        chunk.GetComponent<ChunkGenerator>().ChunkID = 1;
+        chunk.GetComponent<ChunkGenerator>().ChunkID.Value = 1;
         chunk.GetComponent<NetworkObject>().Spawn();
         var mesh = chunk.GetComponent<MeshFilter>().mesh;
         Assert.Equal(51 * 37, mesh.vertexCount);
