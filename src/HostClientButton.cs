@@ -54,22 +54,22 @@ public class HostClientButton : NetworkBehaviour
     /// Tells each remaining client, through its own player's Grabber, to remove the arms of the
     /// player who left.
     /// </summary>
-    void OnClientDisconnected(ulong CurrentclientId)
+    void OnClientDisconnected(ulong disconnectedClientId)
     {
-        Debug.Log($"Client {CurrentclientId} disconnected.");
+        Debug.Log($"Client {disconnectedClientId} disconnected.");
         foreach (var client in NetworkManager.Singleton.ConnectedClients)
         {
             var clientId = client.Key;
             var networkClient = client.Value;
             
-            Grabber Grabberhold=networkClient.PlayerObject.gameObject.GetComponent<Grabber>();
-            Grabberhold.SendRemoveArmsClientRpc(CurrentclientId, new ClientRpcParams{
+            Grabber grabber=networkClient.PlayerObject.gameObject.GetComponent<Grabber>();
+            grabber.SendRemoveArmsClientRpc(disconnectedClientId, new ClientRpcParams{
                 Send=new ClientRpcSendParams{
                     TargetClientIds=new ulong[]{clientId}
                 }
             });
 
-            Debug.Log($"Client connected: ID = {clientId}, PlayerObject = {networkClient.PlayerObject}, GrabberClient = {Grabberhold}");
+            Debug.Log($"Client connected: ID = {clientId}, PlayerObject = {networkClient.PlayerObject}, GrabberClient = {grabber}");
         }
     }
 
@@ -136,17 +136,17 @@ public class HostClientButton : NetworkBehaviour
     /// Wires the local player: shows the join code, links the pause menu and settings, and starts
     /// voice chat in the channel for this code.
     /// </summary>
-    System.Collections.IEnumerator WaitForClientConnected(string code)
+    IEnumerator WaitForClientConnected(string code)
     {
         yield return new WaitUntil(() => NetworkManager.Singleton.IsConnectedClient);
 
         var clientId = NetworkManager.Singleton.LocalClientId;
-        NetworkObject SC=NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(clientId);
-        SC.gameObject.GetComponent<PlayerHUD>().SetText(code);
-        SC.GetComponent<PlayerMovement>().mainMenu=mainPanel;
-        SC.gameObject.GetComponent<PlayerVoiceChat>().settings=GetComponent<SettingsMenu>();
-        SC.gameObject.GetComponent<PlayerVoiceChat>().SetupVoiceChat(code);
-        GetComponent<SettingsMenu>().player=SC.gameObject;
+        NetworkObject player=NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(clientId);
+        player.gameObject.GetComponent<PlayerHUD>().SetText(code);
+        player.GetComponent<PlayerMovement>().mainMenu=mainPanel;
+        player.gameObject.GetComponent<PlayerVoiceChat>().settings=GetComponent<SettingsMenu>();
+        player.gameObject.GetComponent<PlayerVoiceChat>().SetupVoiceChat(code);
+        GetComponent<SettingsMenu>().player=player.gameObject;
 
         Debug.Log($"ur client_ID: {NetworkManager.Singleton.LocalClientId}");
     }
@@ -227,8 +227,8 @@ public class HostClientButton : NetworkBehaviour
         backBtn.onClick.AddListener(() =>
         {     
             var clientId=NetworkManager.Singleton.LocalClientId;
-            var players = NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(clientId);
-            players.GetComponent<PlayerMovement>().fromMenu();
+            var player = NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(clientId);
+            player.GetComponent<PlayerMovement>().fromMenu();
             mainPanel.SetActive(false);
         });
         exitBtn.onClick.AddListener(() =>
