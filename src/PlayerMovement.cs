@@ -45,7 +45,7 @@ public class PlayerMovement : NetworkBehaviour
     /// Holds the yaw turned while movement is disabled so mouse look can turn the camera alone and
     /// the yaw can be applied back to the body on re-enable.
     /// </summary>
-    private Quaternion cX;
+    private Quaternion heldYaw;
 
     /// <summary>
     /// Every spawned copy locks the cursor, but only the owner keeps its camera; otherwise each
@@ -60,7 +60,7 @@ public class PlayerMovement : NetworkBehaviour
         Cursor.visible = false;
         if (!IsOwner)
         {
-            playerCamera.GetComponent<Camera>().enabled=false;
+            playerCamera.enabled=false;
             playerCamera.gameObject.SetActive(false);
         }
     }
@@ -73,7 +73,7 @@ public class PlayerMovement : NetworkBehaviour
         Cursor.lockState = CursorLockMode.Locked;
         Cursor.visible = false;
         playerCamera.gameObject.SetActive(true);
-        playerCamera.GetComponent<Camera>().enabled=true;
+        playerCamera.enabled=true;
     }
     /// <summary>
     /// When MovementEnabled is false the controller is switched off and physics moves the body; the
@@ -115,7 +115,7 @@ public class PlayerMovement : NetworkBehaviour
                 Cursor.visible = true;
 
                 playerCamera.gameObject.SetActive(false);
-                playerCamera.GetComponent<Camera>().enabled=false;
+                playerCamera.enabled=false;
                 mainMenu.SetActive(true);
 
             }
@@ -141,7 +141,7 @@ public class PlayerMovement : NetworkBehaviour
                 // into the body before the controller takes over again.
                 if(!characterController.enabled){
                     transform.position = savedPosition;
-                    transform.rotation = transform.rotation * Quaternion.Euler(0, cX.eulerAngles.y, 0);
+                    transform.rotation = transform.rotation * Quaternion.Euler(0, heldYaw.eulerAngles.y, 0);
                     characterController.enabled = true;
                 }
                 if (Input.GetButton("Jump") && canMove && characterController.isGrounded)
@@ -190,12 +190,12 @@ public class PlayerMovement : NetworkBehaviour
                     playerCamera.transform.localRotation = Quaternion.Euler(rotationX, 0, 0);
                     transform.rotation*=Quaternion.Euler(0, Input.GetAxis("Mouse X") * lookSpeed, 0);
                     // No extra yaw yet: physics mode turns the camera from the body's own yaw.
-                    cX=Quaternion.identity;
+                    heldYaw=Quaternion.identity;
                 }else{
                     // In physics mode the camera takes yaw as well as pitch, so looking around
                     // does not turn the body.
-                    playerCamera.transform.localRotation = Quaternion.Euler(rotationX, cX.eulerAngles.y, 0);
-                    cX*=Quaternion.Euler(0, Input.GetAxis("Mouse X") * lookSpeed, 0);
+                    playerCamera.transform.localRotation = Quaternion.Euler(rotationX, heldYaw.eulerAngles.y, 0);
+                    heldYaw*=Quaternion.Euler(0, Input.GetAxis("Mouse X") * lookSpeed, 0);
                     
                 }
             }
