@@ -102,7 +102,7 @@ public class ChunkGenerator : NetworkBehaviour
         // Use reduced resolution for vertex position
         vertices[i] = new Vector3(x * step, z * step, noise + verticalOffset);
 
-        uvs[i] = new Vector2((float)(x * step) / width * 1f, (float)(z * step) / height * 1f);
+        uvs[i] = new Vector2((float)(x * step) / width, (float)(z * step) / height);
 
         i++;
       }

@@ -72,7 +72,7 @@ public class ProceduralCliff : NetworkBehaviour
             }
         } // found all the needed chunks
 
-        // find chunks we have spawned that are not in the nec info
+        // find chunks we have spawned that are no longer needed
         foreach (var kvp in chunks)
         {
             int chunkId = kvp.Key;
